@@ -47,14 +47,13 @@ namespace SmartWirelessAddin.Tests
         {
             var folder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)
                 + @"\Lenovo\Vantage\AddinData\SmartWirelessAddin";
-            const string key = @"SOFTWARE\Lenovo\VantageService\AddinData\SmartWirelessAddin\SmartWireless";
             Directory.CreateDirectory(folder + @"\logs");
-            Registry.CurrentUser.CreateSubKey(key).Close();
+            Registry.CurrentUser.CreateSubKey(AgentStart.Key).Close();
 
             new AddinEntry().OnAppxDeploymentEvent(new AppxDeploymentEventArgs { Trigger = AppxDeploymentTrigger.AppUninstalled });
 
             Assert.False(Directory.Exists(folder));
-            Assert.Null(Registry.CurrentUser.OpenSubKey(key));
+            Assert.Null(Registry.CurrentUser.OpenSubKey(AgentStart.Key));
         }
     }
 }
