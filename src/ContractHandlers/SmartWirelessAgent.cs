@@ -174,7 +174,7 @@ namespace SmartWirelessAddin.ContractHandlers
             int backStatus = 0;
             int backCount = 0;
             SWGetRepairStatus(ref backStatus, ref backCount);
-            Lenovo.VantageService.Utilities.LogUtil.Logger.Info($"GetRepairStatus:{status} {count}");
+            Lenovo.VantageService.Utilities.LogUtil.Logger.Info($"GetRepairStatus:{srcStatus} {backCount}");
             // Status comes from the registry: 1 means on and anything else off, while count comes
             // from the engine.
             status = srcStatus;
