@@ -64,13 +64,13 @@ namespace SmartWirelessAddin.Entry
                 {
                     LogUtil.Logger.Error(@"Delete error " + ex.Message);
                 }
-                // Both registry deletions share one try block, so an exception from the first one,
-                // for example a missing key, skips the second.
+                // A missing key is skipped and a key's subkeys go with it, so neither deletion
+                // stops the other.
                 try
                 {
                     //reg
-                    Microsoft.Win32.Registry.CurrentUser.DeleteSubKey(@"SOFTWARE\Lenovo\VantageService\AddinData\SmartWirelessAddin\SmartWireless");
-                    Microsoft.Win32.Registry.CurrentUser.DeleteSubKey(@"SOFTWARE\Lenovo\SmartEngine");
+                    Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\Lenovo\VantageService\AddinData\SmartWirelessAddin\SmartWireless", false);
+                    Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\Lenovo\SmartEngine", false);
                 }
                 catch (Exception ex)
                 {
