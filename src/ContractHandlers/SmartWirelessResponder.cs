@@ -11,7 +11,7 @@ namespace SmartWirelessAddin.ContractHandlers
     {
         /// <summary>
         /// The single shared run state, written by the native callback thread and read by request
-        /// threads.
+        /// threads; its busy flag and step list are read and changed under a lock on it.
         /// </summary>
         public static DiagnoseAndFixResponse ScanResult = new DiagnoseAndFixResponse();
         public static Response HandleCommand(string payload, Action<Response> reportProgress)
@@ -88,7 +88,15 @@ namespace SmartWirelessAddin.ContractHandlers
         Lenovo.VantageService.Utilities.LogUtil.Logger.Info("DoDiagnoseAndFixCommand command " );
             // A second call during a run polls up to 300 times at 100 ms, about 30 seconds,
             // waiting for the run to end.
-            if (ScanResult.IsWorking)
+            // Read and set under one lock, so of two calls at once only one starts a run; the
+            // EV-charge callback clears the flag.
+            bool busy;
+            lock (ScanResult)
+            {
+                busy = ScanResult.IsWorking;
+                if (!busy) ScanResult.IsWorking = true;
+            }
+            if (busy)
             {
                 Lenovo.VantageService.Utilities.LogUtil.Logger.Warn("Scan is already running ");
                 for (int i = 0;i < 300; ++i)
@@ -97,11 +105,13 @@ namespace SmartWirelessAddin.ContractHandlers
                     {
                         // Returns the finished run's results to the waiting caller without
                         // starting a new run.
+                        string json;
+                        lock (ScanResult) json = ScanResult.ToJson();
                         return new Response
                         {
                             ErrorCode = 0,
                             ErrorDesc = "Succeed",
-                            Payload = ScanResult.ToJson(),
+                            Payload = json,
                             Type = ResponseType.Normal
                         };
                     }
@@ -120,17 +130,16 @@ namespace SmartWirelessAddin.ContractHandlers
                 };
             }
 
-            // Set before the native start so a concurrent call sees the run as busy; the EV-charge
-            // callback clears it.
-            ScanResult.IsWorking = true;//released in the event callback
             // Steps from the previous run are dropped, so results never mix across runs.
-            ScanResult.Steps.Clear();
+            lock (ScanResult) ScanResult.Steps.Clear();
             SmartWirelessAgent.GetInstance().StartManualRepair();
+            string runJson;
+            lock (ScanResult) runJson = ScanResult.ToJson();
             return new Response
             {
                 ErrorCode = 0,
                 ErrorDesc = "Succeed",
-                Payload = ScanResult.ToJson(),
+                Payload = runJson,
                 Type = ResponseType.Normal
             };
         }
@@ -226,7 +235,8 @@ namespace SmartWirelessAddin.ContractHandlers
             
             // A step can be reported several times, for example "running" and then a result, so an
             // existing entry is updated instead of adding a duplicate.
-            StepResult last = ScanResult.Steps.FindLast((StepResult t) =>
+            StepResult last;
+            lock (ScanResult) last = ScanResult.Steps.FindLast((StepResult t) =>
             {
                 return t.Step == type;
             });
@@ -235,7 +245,7 @@ namespace SmartWirelessAddin.ContractHandlers
                 last = new StepResult();
                 last.Step = type;
                 last.Value = value;
-                ScanResult.Steps.Add(last);
+                lock (ScanResult) ScanResult.Steps.Add(last);
             }
             else
             {
@@ -397,7 +407,7 @@ namespace SmartWirelessAddin.ContractHandlers
                 // Each step's Result is ANDed together: if every step passed except OS with value
                 // 3, ScanResult.Result becomes false.
                 bool allresult = true;
-                ScanResult.Steps.ForEach((StepResult t) =>
+                lock (ScanResult) ScanResult.Steps.ForEach((StepResult t) =>
                 {
                     allresult &= t.Result;
                 });
