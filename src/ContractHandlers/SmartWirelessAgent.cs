@@ -56,7 +56,7 @@ namespace SmartWirelessAddin.ContractHandlers
         /// The same key AddinEntry deletes on uninstall, so uninstalling also clears the AutoRun
         /// flag.
         /// </summary>
-        private const string SmartGestureRegPath = @"SOFTWARE\Lenovo\VantageService\AddinData\SmartWirelessAddin\SmartWireless";
+        private const string SmartWirelessRegPath = @"SOFTWARE\Lenovo\VantageService\AddinData\SmartWirelessAddin\SmartWireless";
         private const string StatusKey = "AutoRun";
         /// <summary>
         /// P/Invoke binds an entry point on its first call, so only the DLL matching the running
@@ -197,7 +197,7 @@ namespace SmartWirelessAddin.ContractHandlers
         {
             try
             {
-                using (var subKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(SmartGestureRegPath))
+                using (var subKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(SmartWirelessRegPath))
                 {
                     if (subKey != null)
                     {
@@ -260,7 +260,7 @@ namespace SmartWirelessAddin.ContractHandlers
             int status = 0;
             try
             {
-                using (var subKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(SmartGestureRegPath))
+                using (var subKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(SmartWirelessRegPath))
                 {
                     if (subKey != null)
                     {
