@@ -77,7 +77,7 @@ namespace SmartWirelessAddin.ContractHandlers
         /// <summary>
         /// The managed wrapper always passes -1 as the second argument.
         /// </summary>
-        public delegate int DelSWUnDoRepair(int status, int val);
+        public delegate int DelSWUnDoRepair(int step, int val);
 
         // Declare Delegate
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
