@@ -223,11 +223,11 @@ namespace SmartWirelessAddin.ContractHandlers
             if (type == (int)ACTION.EVT_NUM)
             {
                 Event numevent = new Event();
-                WiFiRecoveryNumEvent recoveryResponse = new WiFiRecoveryNumEvent();
-                recoveryResponse.Status = "open";
-                recoveryResponse.Times = value;
+                WiFiRecoveryNumEvent numEventArgs = new WiFiRecoveryNumEvent();
+                numEventArgs.Status = "open";
+                numEventArgs.Times = value;
                 numevent.Name = "WiFiRecoveryNumEvent";
-                numevent.EventArgs = recoveryResponse.ToJson();
+                numevent.EventArgs = numEventArgs.ToJson();
                 Lenovo.VantageService.Utilities.LogUtil.Logger.Info($" {numevent.EventArgs} ");
                 EventHelper.FireCustomEvent(numevent);
                 return;
